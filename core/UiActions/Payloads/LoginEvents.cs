@@ -1,0 +1,11 @@
+namespace Telsavex.Core.UiActions.Payloads
+{
+    public enum LoginEvents
+    {
+        LoginSucced,
+        IdEmpty,
+        PasswordEmpty,
+        Unauthorized,
+        Exception
+    }
+}
