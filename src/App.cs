@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
-using Eonevpn.Core.Security;
-using Eonevpn.Core.Services;
-using Eonevpn.Core.Utils;
+using Telsavex.Core.Security;
+using Telsavex.Core.Services;
+using Telsavex.Core.Utils;
 using BrareMex.App.ViewModels;
 using BrareMex.App.Views;
 using System.Diagnostics;
@@ -68,12 +68,13 @@ namespace BrareMex.App
             if (!IsRunAsAdministrator())
             {
                 // The elevated copy is started without arguments, which is consistent because a
-                // launch with arguments has already exited above. If the UAC prompt is declined,
-                // Process.Start throws and this process shuts down.
-                if (!RestartAsAdmin())
-                {
-                    Shutdown();
-                }
+                // launch with arguments has already exited above. The mutex is let go first so
+                // that the elevated copy becomes the running instance, and this process shuts
+                // down whether it started or the UAC prompt was declined.
+                _mutex.ReleaseMutex();
+                _mutex.Dispose();
+                RestartAsAdmin();
+                Shutdown();
                 return;
             }
 
@@ -165,7 +166,7 @@ namespace BrareMex.App
             _trayMenu.Focus();
         }
 
-        private void ShowMainWindow()
+        internal void ShowMainWindow()
         {
             if (Current.MainWindow == null)
                 return;
@@ -179,7 +180,7 @@ namespace BrareMex.App
             Current.MainWindow.Activate();
         }
 
-        private async void ExitApp()
+        internal async void ExitApp()
         {
             await VpnConnection.Instance?.DisconnectAsync();
             _isExit = true;

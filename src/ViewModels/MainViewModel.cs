@@ -1,6 +1,7 @@
 using Telsavex.Core.API;
 using Telsavex.Core.API.ApiModels;
 using Telsavex.Core.Constants;
+using Telsavex.Core.Ipc;
 using Telsavex.Core.Models;
 using Telsavex.Core.Security;
 using Telsavex.Core.Services;
@@ -9,7 +10,6 @@ using Telsavex.Core.Utils;
 using BrareMex.App.Constants;
 using BrareMex.App.Navigation;
 using BrareMex.App.Services.Interface;
-using BrareMex.App.Services.LightShot;
 using BrareMex.App.Views;
 using BrareMex.App.Views.MessageBox;
 using System;
@@ -94,7 +94,7 @@ namespace BrareMex.App.ViewModels
 
                 switch (mainWindow.ContentArea.Content)
                 {
-                    case ServiceDetailView detailView when detailView.DataContext is ServiceDetailViewModel vm2:
+                    case ServiceDetailView detailView when detailView.DataContext is ServiceViewModel vm2:
                         // 서비스 상세페이지일 때
                         vm2.ConnectCommand.Execute(null);
                         // Focus is given back to the main window after the command, presumably so
@@ -131,7 +131,7 @@ namespace BrareMex.App.ViewModels
                                                       && string.Equals(VpnConnection.Instance.Session.SubId, vm1.SubId):
                         vm1.DisconnectCommand.Execute(null);
                         break;
-                    case ServiceDetailView detailView when detailView.DataContext is ServiceDetailViewModel vm2:
+                    case ServiceDetailView detailView when detailView.DataContext is ServiceViewModel vm2:
                         vm2.DisconnectCommand.Execute(null);
                         break;
 
@@ -175,7 +175,7 @@ namespace BrareMex.App.ViewModels
 
                             switch (mainWindow.ContentArea.Content)
                             {
-                                case ServiceDetailView detailView when detailView.DataContext is ServiceDetailViewModel vm1:
+                                case ServiceDetailView detailView when detailView.DataContext is ServiceViewModel vm1:
                                     // A blank SubId in the command means "whatever service is
                                     // shown". Otherwise the shown service must match exactly.
                                     if (vm1.Service.SubId.Equals(cmd.SubId) || string.IsNullOrWhiteSpace(cmd.SubId))

@@ -5,15 +5,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Eonevpn.Core.API;
-using Eonevpn.Core.API.ApiModels;
-using Eonevpn.Core.Constants;
-using Eonevpn.Core.Models;
-using Eonevpn.Core.Services;
-using Eonevpn.Core.Utils;
+using Telsavex.Core.API;
+using Telsavex.Core.API.ApiModels;
+using Telsavex.Core.Constants;
+using Telsavex.Core.Models;
+using Telsavex.Core.Services;
+using Telsavex.Core.Utils;
 using BrareMex.App.Constants;
 using BrareMex.App.Services.Interface;
-using BrareMex.App.Utils;
 using BrareMex.App.Views.MessageBox;
 using System.Windows;
 
@@ -77,7 +76,7 @@ namespace BrareMex.App.ViewModels
         /// Maps an API service to a list row. Expired services show placeholders and are marked
         /// unused, so sorting puts them last and OnConnect rejects them.
         /// </summary>
-        private static ServiceItemModel Map(Eonevpn.Core.API.ApiModels.Service s)
+        private static ServiceItemModel Map(Telsavex.Core.API.ApiModels.Service s)
         {
             bool isExpired = DateUtils.IsExpired(s.EndDate);
 
@@ -173,14 +172,14 @@ namespace BrareMex.App.ViewModels
         {
             try
             {
-                ListResponse<Eonevpn.Core.API.ApiModels.Service> response =
+                ListResponse<Telsavex.Core.API.ApiModels.Service> response =
                     await _serviceClient.FetchServices(page, size, "");
 
                 // A null response leaves the totals at 0. The foreach on a null Data throws, and
                 // the catch below swallows it, so the page just stays empty.
                 TotalElements = response?.Pagination.TotalElements ?? 0;
                 TotalPages = response?.Pagination.TotalPages ?? 0;
-                foreach (Eonevpn.Core.API.ApiModels.Service service in response?.Data)
+                foreach (Telsavex.Core.API.ApiModels.Service service in response?.Data)
                 {
                     Services.Add(Map(service));
                 }
@@ -417,7 +416,7 @@ namespace BrareMex.App.ViewModels
         /// effect. It also swaps the roles of the fields: RemainTimes always holds the remaining
         /// time, and EndDate shows the payment type for subscription payment.
         /// </summary>
-        private ServiceItemModel DetailMap(Eonevpn.Core.API.ApiModels.Service s)
+        private ServiceItemModel DetailMap(Telsavex.Core.API.ApiModels.Service s)
         {
             IsExpired = DateUtils.IsExpired(s.EndDate);
 
@@ -463,7 +462,7 @@ namespace BrareMex.App.ViewModels
                 // If the detail request fails, Service keeps its previous value. When there was
                 // none, the null dereference below lands in the catch, and the action buttons stay
                 // hidden.
-                ObjectResponse<Eonevpn.Core.API.ApiModels.Service> response = await _serviceClient.GetServiceDetail(SubId);
+                ObjectResponse<Telsavex.Core.API.ApiModels.Service> response = await _serviceClient.GetServiceDetail(SubId);
                 if (response?.Data != null)
                 {
                     Service = DetailMap(response.Data);

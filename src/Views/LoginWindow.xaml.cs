@@ -170,17 +170,6 @@ namespace BrareMex.App.Views
             }
         }
 
-        private void MiniMizeButton_Click(object sender, RoutedEventArgs e)
-        {
-            // Acts on Application.Current.MainWindow, which may not be this instance.
-            Application.Current.MainWindow.WindowState = WindowState.Minimized;
-        }
-
-        private void CloseButton_Click(object sender, RoutedEventArgs e)
-        {
-            Application.Current.MainWindow?.Hide();
-        }
-
         /// <summary>
         /// Counted so nested overlays can each show and hide. The layer stays until the last one
         /// hides, and the count is clamped at zero so an extra hide cannot unbalance later shows.
