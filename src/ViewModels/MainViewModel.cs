@@ -177,8 +177,9 @@ namespace BrareMex.App.ViewModels
                             {
                                 case ServiceDetailView detailView when detailView.DataContext is ServiceViewModel vm1:
                                     // A blank SubId in the command means "whatever service is
-                                    // shown". Otherwise the shown service must match exactly.
-                                    if (vm1.Service.SubId.Equals(cmd.SubId) || string.IsNullOrWhiteSpace(cmd.SubId))
+                                    // shown". Otherwise the shown service, if any, must match
+                                    // exactly; with none shown the fallback below takes it.
+                                    if (string.Equals(vm1.Service?.SubId, cmd.SubId) || string.IsNullOrWhiteSpace(cmd.SubId))
                                     {
                                         // EMPTY means the sender chose no protocol, so the current
                                         // selection is kept.
@@ -190,7 +191,7 @@ namespace BrareMex.App.ViewModels
                                     break;
                                 case ServiceView serviceView when serviceView.DataContext is ServiceViewModel vm2:
                                     // 메인 페이지일 때
-                                    if (vm2.Service.SubId.Equals(cmd.SubId) || string.IsNullOrWhiteSpace(cmd.SubId))
+                                    if (string.Equals(vm2.Service?.SubId, cmd.SubId) || string.IsNullOrWhiteSpace(cmd.SubId))
                                     {
                                         if (!VPNProtocol.EMPTY.Equals(cmd.Protocol))
                                             vm2.SelectProtocolCommand.Execute(cmd.Protocol.ToString());
