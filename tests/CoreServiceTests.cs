@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
@@ -14,16 +15,16 @@ namespace Telsavex.Core.Tests;
 public class CoreServiceTests(Portal portal)
 {
     private static readonly VpnConnection Vpn = VpnConnection.Instance!;
+    private readonly List<(VpnConnectionStatus, string?)> _seen = [];
 
     /// <summary>Runs the action and gives each status raised meanwhile, with its SubId.</summary>
-    private static async Task<List<(VpnConnectionStatus, string?)>> Watch(Func<Task> action)
+    private async Task<List<(VpnConnectionStatus, string?)>> Watch(Func<Task> action)
     {
-        var seen = new List<(VpnConnectionStatus, string?)>();
         EventHandler<(VpnConnectionStatus status, VpnSessionContext context)> handler = (sender, e) =>
         {
             Assert.Same(Vpn, sender);
-            lock (seen)
-                seen.Add((e.status, e.context.SubId));
+            lock (_seen)
+                _seen.Add((e.status, e.context.SubId));
         };
         Vpn.OnStatusChanged += handler;
         try
@@ -34,7 +35,13 @@ public class CoreServiceTests(Portal portal)
         {
             Vpn.OnStatusChanged -= handler;
         }
-        return seen;
+        return _seen;
+    }
+
+    private async Task Until(int count)
+    {
+        for (var i = 0; i < 50 && _seen.Count < count; i++)
+            await Task.Delay(100);
     }
 
     [Theory]
@@ -67,6 +74,24 @@ public class CoreServiceTests(Portal portal)
         Assert.Equal([(Connecting, "vpn0004"), (Failed, "vpn0004")], seen);
         Assert.False(Vpn.IsConnected);
         Assert.Null(Vpn.Session.SubId);
+    }
+
+    [Fact]
+    public async Task An_openvpn_restart_reconnects_and_an_exit_nobody_asked_for_drops_the_tunnel()
+    {
+        await Portal.SignIn("mainuser", "main-pass-1");
+        var seen = await Watch(async () =>
+        {
+            Assert.True(await Vpn.ConnectAsync(VPNProtocol.OpenVPN, "vpn0001", SrvTypeCode.Dedi));
+            Process.Start("pkill", ["-USR1", "-f", "stubs/vpn/openvpn"]).WaitForExit();
+            await Until(4);
+            Process.Start("pkill", ["-KILL", "-f", "stubs/vpn/openvpn"]).WaitForExit();
+            await Until(5);
+        });
+
+        Assert.Equal([(Connecting, "vpn0001"), (Connected, "vpn0001"), (ReConnecting, "vpn0001"), (Connected, "vpn0001"),
+            (ForceDisconnected, "vpn0001")], seen);
+        Assert.False(Vpn.IsConnected);
     }
 
     [Fact]
