@@ -101,7 +101,11 @@ namespace Telsavex.Core.Services
             IsConnected = false;
             var result = true;
             if (context.Protocol == VPNProtocol.OpenVPN)
+            {
+                // Waited for, so that its exit does not take the credentials of the next connect.
                 Kill();
+                await _process!.WaitForExitAsync();
+            }
             else
                 result = await Rasdial(_name, "/DISCONNECT") == 0;
             Raise(VpnConnectionStatus.Disconnected, context);
