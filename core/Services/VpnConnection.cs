@@ -71,15 +71,11 @@ namespace Telsavex.Core.Services
                 }
                 Raise(_canceled ? VpnConnectionStatus.Canceled : VpnConnectionStatus.Failed, context);
             }
-            catch (HttpRequestException ex)
-            {
-                LogManager.Instance.Log($"Connect {subId}: {ex.Message}");
-                Raise(VpnConnectionStatus.NetworkError, context);
-            }
             catch (Exception ex)
             {
+                // The API out of reach is a network error; a dialer that cannot start fails the connect.
                 LogManager.Instance.Log($"Connect {subId}: {ex.Message}");
-                Raise(VpnConnectionStatus.Failed, context);
+                Raise(ex is HttpRequestException ? VpnConnectionStatus.NetworkError : VpnConnectionStatus.Failed, context);
             }
             return false;
         }
