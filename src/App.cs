@@ -41,6 +41,9 @@ namespace BrareMex.App
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         private static extern IntPtr FindWindow(string? lpClassName, string? lpWindowName);
 
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool ChangeWindowMessageFilter(uint msg, uint dwFlag);
+
         public NotifyIcon TrayIcon => _notifyIcon;
         public TrayMenu? TrayMenu => _trayMenu;
 
@@ -242,7 +245,9 @@ namespace BrareMex.App
             _window.Topmost = false;
 
             // This hook sees the posted show message on the UI thread before dispatch, whichever
-            // window it was posted to.
+            // window it was posted to. This instance runs elevated, so the message is let through
+            // (MSGFLT_ADD) from a second launch that is not.
+            ChangeWindowMessageFilter((uint)ShowAppMessage, 1);
             System.Windows.Interop.ComponentDispatcher.ThreadPreprocessMessage += HandleMessage;
         }
 

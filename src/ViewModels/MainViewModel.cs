@@ -386,7 +386,7 @@ namespace BrareMex.App.ViewModels
             {
                 var response = await _noticeClient.FetchNotices(page, size);
                 // A null response sets both totals to 0, but the following foreach then throws on
-                // the null data. The catch swallows that, so the list stays as it was.
+                // the null data. The catch logs that, and the list stays as it was.
                 TotalElements = response?.Pagination.TotalElements ?? 0;
                 TotalPages = response?.Pagination.TotalPages ?? 0;
                 foreach (var n in response?.Data)
@@ -394,6 +394,9 @@ namespace BrareMex.App.ViewModels
             }
             catch (Exception ex)
             {
+                // The page counts as not loaded, so the next load-more asks for it again.
+                CurrentPage = page - 1;
+                LogManager.Instance.Log($"LoadNotices Error: {ex.Message}");
             }
         }
 
@@ -478,6 +481,7 @@ namespace BrareMex.App.ViewModels
             }
             catch (Exception ex)
             {
+                LogManager.Instance.Log($"LoadNotice Error: {ex.Message}");
             }
         }
     }

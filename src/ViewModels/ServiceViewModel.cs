@@ -176,7 +176,7 @@ namespace BrareMex.App.ViewModels
                     await _serviceClient.FetchServices(page, size, "");
 
                 // A null response leaves the totals at 0. The foreach on a null Data throws, and
-                // the catch below swallows it, so the page just stays empty.
+                // the catch below logs it, so the page just stays empty.
                 TotalElements = response?.Pagination.TotalElements ?? 0;
                 TotalPages = response?.Pagination.TotalPages ?? 0;
                 foreach (Telsavex.Core.API.ApiModels.Service service in response?.Data)
@@ -188,8 +188,11 @@ namespace BrareMex.App.ViewModels
                 // above earlier ones. Used services come first, then connected ones.
                 SortServicesByPriority();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The page counts as not loaded, so the next load-more asks for it again.
+                CurrentPage = page - 1;
+                LogManager.Instance.Log($"LoadServices Error: {ex.Message}");
             }
         }
 
@@ -504,8 +507,9 @@ namespace BrareMex.App.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.Instance.Log($"LoadService Error: {ex.Message}");
             }
         }
 
@@ -669,7 +673,9 @@ namespace BrareMex.App.ViewModels
                 // this catch.
                 if (sender is VpnConnection)
                 {
-                    if (status == VpnConnectionStatus.Connected || status == VpnConnectionStatus.Disconnected)
+                    // A load already awaiting its page maps the rows with the new status when it
+                    // arrives, so a second one would only add the same rows again.
+                    if (!IsLoading && (status == VpnConnectionStatus.Connected || status == VpnConnectionStatus.Disconnected))
                     {
                         // This reload clears and refills Services on the UI thread, because
                         // HandleVpnState is only reached through the dispatcher. With isInit

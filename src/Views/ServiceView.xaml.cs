@@ -21,10 +21,11 @@ namespace BrareMex.App.Views
 
             this.Loaded += async (_, __) =>
             {
-                // Events are subscribed only after the first page of 20 has loaded. Unloaded
-                // unsubscribes, so each Loaded/Unloaded pair stays balanced.
-                await _serviceViewModel.LoadServices(1, 20, true);
+                // Events are subscribed before the first page of 20 loads. Unloaded
+                // unsubscribes, so each Loaded/Unloaded pair stays balanced even when the view
+                // is left while the page is still loading.
                 _serviceViewModel.SubscribeEvents();
+                await _serviceViewModel.LoadServices(1, 20, true);
             };
             this.Unloaded += (_, __) =>
             {
