@@ -525,7 +525,7 @@ namespace BrareMex.App.ViewModels
             // Declining clears the in-flight flag so a later click can try again.
             if (VpnConnection.Instance.IsConnected && !_dialogService.ShowConfirm(
                     VpnConnection.Instance.Session.SubId,
-                    AppConstants.PopupMessages.DulicateConnect))
+                    AppConstants.PopupMessages.DuplicateConnect))
             {
                 _isConnectTry = false;
                 return;
