@@ -153,14 +153,12 @@ namespace BrareMex.App
 
         private void ShowTrayMenu()
         {
-            System.Drawing.Point cursor_position;
-            getMouseCursorPosition(out cursor_position);
-            var winPos = cursor_position;
+            getMouseCursorPosition(out System.Drawing.Point cursorPosition);
 
             // The menu's bottom-right corner sits at the cursor, shifted 10 down. With the cursor
             // at (1900,1050) and a 200x300 menu, Left is 1700 and Top is 760.
-            _trayMenu.Left = winPos.X - _trayMenu.Width;
-            _trayMenu.Top = (winPos.Y - _trayMenu.Height) + 10;
+            _trayMenu.Left = cursorPosition.X - _trayMenu.Width;
+            _trayMenu.Top = (cursorPosition.Y - _trayMenu.Height) + 10;
             _trayMenu.Topmost = true;
 
             _trayMenu.Show();
@@ -195,13 +193,13 @@ namespace BrareMex.App
         {
             // These titles must match the window titles; StartWindow sets "Login". Each window
             // that is found gets its own posted message.
-            var h1 = FindWindow(null, "Main");
-            if (h1 != IntPtr.Zero)
-                PostMessage(h1, (uint)ShowAppMessage, IntPtr.Zero, IntPtr.Zero);
+            var mainHandle = FindWindow(null, "Main");
+            if (mainHandle != IntPtr.Zero)
+                PostMessage(mainHandle, (uint)ShowAppMessage, IntPtr.Zero, IntPtr.Zero);
 
-            var h2 = FindWindow(null, "Login");
-            if (h2 != IntPtr.Zero)
-                PostMessage(h2, (uint)ShowAppMessage, IntPtr.Zero, IntPtr.Zero);
+            var loginHandle = FindWindow(null, "Login");
+            if (loginHandle != IntPtr.Zero)
+                PostMessage(loginHandle, (uint)ShowAppMessage, IntPtr.Zero, IntPtr.Zero);
         }
 
         private bool IsRunAsAdministrator()
@@ -257,10 +255,10 @@ namespace BrareMex.App
             {
                 // Arguments are joined with single spaces, so quoting is lost: ["a b", "c"]
                 // becomes "a b c". Each call overwrites the file, and any I/O failure is ignored.
-                var safe = String.Join(" ", args);
+                var command = String.Join(" ", args);
                 var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Key", "Command.txt");
                 Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-                File.WriteAllText(path, safe);
+                File.WriteAllText(path, command);
             }
             catch (Exception) { }
         }

@@ -139,8 +139,8 @@ namespace BrareMex.App.ViewModels
                         if (VpnConnection.Instance != null && VpnConnection.Instance.IsConnected)
                         {
                             ServiceViewModel? vm = null;
-                            if (mainWindow.ContentArea.Content is ServiceView tmp1 && tmp1.DataContext is ServiceViewModel tmp2)
-                                vm = tmp2;
+                            if (mainWindow.ContentArea.Content is ServiceView listView && listView.DataContext is ServiceViewModel listViewModel)
+                                vm = listViewModel;
                             var disConnectBox = _dialogService.DisConnectingBox();
                             // The disconnect runs off the UI thread so the progress box stays
                             // responsive. The list is refreshed only after a successful
@@ -167,7 +167,7 @@ namespace BrareMex.App.ViewModels
                     case "connect":
                         // Set inside the dispatcher callback and read after the switch in the same
                         // callback, so it tells whether the visible page handled the command.
-                        bool isPrcs = false;
+                        bool isProcessed = false;
                         Application.Current.Dispatcher.Invoke(() =>
                         {
                             if (Application.Current.MainWindow is not MainWindow mainWindow)
@@ -186,7 +186,7 @@ namespace BrareMex.App.ViewModels
                                         if (!VPNProtocol.EMPTY.Equals(cmd.Protocol))
                                             vm1.SelectProtocolCommand.Execute(cmd.Protocol.ToString());
                                         vm1.ConnectCommand.Execute(null);
-                                        isPrcs = true;
+                                        isProcessed = true;
                                     }
                                     break;
                                 case ServiceView serviceView when serviceView.DataContext is ServiceViewModel vm2:
@@ -196,7 +196,7 @@ namespace BrareMex.App.ViewModels
                                         if (!VPNProtocol.EMPTY.Equals(cmd.Protocol))
                                             vm2.SelectProtocolCommand.Execute(cmd.Protocol.ToString());
                                         vm2.ConnectCommand.Execute(null);
-                                        isPrcs = true;
+                                        isProcessed = true;
                                     }
                                     break;
                             }
@@ -204,7 +204,7 @@ namespace BrareMex.App.ViewModels
                             // The fallback runs only when the visible page did not take the
                             // command, the command names a SubId and a protocol is given. Without
                             // a protocol an unmatched command is dropped.
-                            if (!isPrcs && !string.IsNullOrEmpty(cmd.SubId))
+                            if (!isProcessed && !string.IsNullOrEmpty(cmd.SubId))
                             {
                                 if (!VPNProtocol.EMPTY.Equals(cmd.Protocol))
                                 {
@@ -213,12 +213,12 @@ namespace BrareMex.App.ViewModels
                                     // not caught by the surrounding try.
                                     _ = Task.Run(async () =>
                                     {
-                                        var securestorage = SecureSettings.Load();
+                                        var settings = SecureSettings.Load();
                                         Service? service = null;
                                         // Main members search their first 100 services for the
                                         // SubId. Any other member may connect only when the SubId
                                         // equals the signed-in user id.
-                                        if(securestorage.MemberType.Equals("main"))
+                                        if(settings.MemberType.Equals("main"))
                                         {
                                             var services = await _serviceClient.FetchServices(1, 100);
                                             service = services?.Data.FirstOrDefault(x => x.SubId == cmd.SubId);

@@ -48,25 +48,25 @@ namespace BrareMex.App.Views
 
         private void LoadSettings()
         {
-            var vm = SecureSettings.Load();
+            var settings = SecureSettings.Load();
 
-            UserIdBox.Text = vm.UserId;
-            RememberIdCheck.IsChecked = vm.IsRememberId;
-            AutoLoginCheck.IsChecked = vm.IsAutoLogin;
+            UserIdBox.Text = settings.UserId;
+            RememberIdCheck.IsChecked = settings.IsRememberId;
+            AutoLoginCheck.IsChecked = settings.IsAutoLogin;
             ApplicationVersion.Content = "ver. " + Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             try
             {
                 // Auto sign-in needs both the flag and a non-blank stored ID. Otherwise the window
                 // stays up for manual entry.
-                if (vm.IsAutoLogin && !string.IsNullOrWhiteSpace(vm.AutoLoginId))
+                if (settings.IsAutoLogin && !string.IsNullOrWhiteSpace(settings.AutoLoginId))
                 {
-                    AutoLoginCheck.IsChecked = vm.IsAutoLogin;
+                    AutoLoginCheck.IsChecked = settings.IsAutoLogin;
 
                     // State is set before the main window is created because MainWindow reads
                     // CurrentUserId when it loads.
                     App.State.IsLogin = true;
-                    App.State.CurrentUserId = vm.AutoLoginId;
+                    App.State.CurrentUserId = settings.AutoLoginId;
 
                     PageFactory.CreateMainWindow();
                 }

@@ -31,12 +31,12 @@ namespace BrareMex.App.Views
             {
                 var fe = sender as FrameworkElement;
                 var item = fe?.DataContext as NoticeItemModel;
-                var sub = item?.No;
-                if (sub != null)
+                var noticeNo = item?.No;
+                if (noticeNo != null)
                 {
                     // Clicking the notice that is already selected passes null, which deselects
                     // it.
-                    _noticeViewModel.SelectedNotice((sub == _noticeViewModel.NoticeNo ? null : sub), false);
+                    _noticeViewModel.SelectedNotice((noticeNo == _noticeViewModel.NoticeNo ? null : noticeNo), false);
                 }
             }
             e.Handled = true;

@@ -39,8 +39,8 @@ namespace BrareMex.App.Views
             {
                 var fe = sender as FrameworkElement;
                 var item = fe?.DataContext as ServiceItemModel;
-                var sub = item?.SubId;
-                if (sub != null)
+                var subId = item?.SubId;
+                if (subId != null)
                 {
                     // Unused services ignore clicks, and the event is left unhandled.
                     if (!item.IsUsed)
@@ -48,7 +48,7 @@ namespace BrareMex.App.Views
 
                     // Clicking the service that is already selected passes null, which deselects
                     // it.
-                    await _serviceViewModel.SelectedService((sub == _serviceViewModel.SubId) ? null : sub, false);
+                    await _serviceViewModel.SelectedService((subId == _serviceViewModel.SubId) ? null : subId, false);
                 }
             }
             e.Handled = true;
